@@ -1,4 +1,15 @@
 namespace DalveTo.FonSessionService {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="https://finanzonline.bmf.gv.at/fon/ws/session", ConfigurationName="FonSessionService.sessionServicePort")]
+    internal interface sessionServicePort {
+        
+        [System.ServiceModel.OperationContractAttribute(Action="login", ReplyAction="*")]
+        loginResponse login(loginRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="logout", ReplyAction="*")]
+        logoutResponse logout(logoutRequest request);
+    }
+    
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
