@@ -1,0 +1,75 @@
+// Stand-in for the remote signing server that a cash register reaches over TCP. Built on the project's
+// own SocketDataSerialisation and Utils_Intern: per connection it reads one SCRksvSocketData as XML up to
+// its closing tag, does the asked function with this machine's cards, and writes the answer in one write.
+namespace StandIns
+{
+    using System;
+    using System.IO;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Text;
+    using DalveTo;
+
+    public static class SignServer
+    {
+        public static void Run(int port)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            while (true)
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                using (NetworkStream stream = client.GetStream())
+                {
+                    try
+                    {
+                        stream.ReadTimeout = 5000;
+                        byte[] answer = Encoding.UTF8.GetBytes(SocketDataSerialisation.ObjectToString(Answer(ReadRequest(stream))));
+                        stream.Write(answer, 0, answer.Length);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.Error.WriteLine(ex.Message);
+                    }
+                }
+            }
+        }
+
+        private static SCRksvSocketData ReadRequest(NetworkStream stream)
+        {
+            MemoryStream received = new MemoryStream();
+            byte[] buffer = new byte[2048];
+            string text = "";
+            while (!text.Contains("</SCRksvSocketData>"))
+            {
+                int n = stream.Read(buffer, 0, buffer.Length);
+                if (n == 0)
+                    throw new Exception("Verbindung vor Ende der Anfrage geschlossen.");
+                received.Write(buffer, 0, n);
+                text = Encoding.UTF8.GetString(received.ToArray());
+            }
+            return SocketDataSerialisation.StringToObject(text);
+        }
+
+        private static SCRksvSocketData Answer(SCRksvSocketData request)
+        {
+            SCRksvSocketData answer = new SCRksvSocketData();
+            answer.FunktionCode = request.FunktionCode;
+            switch (request.FunktionCode)
+            {
+                case SCRksvSocketFunktionCode.CHECK_SERVER_RUNNING:
+                    answer.Out_ServerRunOK = true;
+                    break;
+                case SCRksvSocketFunktionCode.GET_SEE_SNR:
+                    answer.Out_SEE_SNR_Liste = Utils_Intern.GetSEEZertifikatSeriennummern(true);
+                    break;
+                case SCRksvSocketFunktionCode.SIGNIERE_DATEN:
+                    string error;
+                    if (!Utils_Intern.Signieren(request.In_hexSEEZertSNrUse, request.In_AufbereiteteBelegdaten, out answer.Out_JWSSignaturKompakt, out answer.Out_MaschinenLesbarerCode, out error))
+                        answer.LastError = error;
+                    break;
+            }
+            return answer;
+        }
+    }
+}
