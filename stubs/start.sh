@@ -4,7 +4,7 @@
 # 127.0.0.1:35991 (secret geheim). Waits until the signing server lists both cards.
 set -eu
 cd "$(dirname "$0")/.."
-if ! dpkg -s pcscd vsmartcard-vpcd >/dev/null 2>&1; then
+if [ "$(dpkg-query -W -f='${db:Status-Status} ' pcscd vsmartcard-vpcd 2>/dev/null)" != "installed installed " ]; then
   apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y pcscd vsmartcard-vpcd
 fi
 pgrep -x pcscd >/dev/null || pcscd
