@@ -11,23 +11,18 @@ namespace DalveTo
             return RandomNumberGenerator.GetBytes(32);
         }
 
-        /// <summary>Daten mit AES-ICM ver- bzw. entschlüsseln; der Zähler beginnt mit dem 16 Byte IV.</summary>
+        /// <summary>Bis zu 16 Byte mit AES-ICM ver- bzw. entschlüsseln: XOR mit AES(Schlüssel, IV), dem ersten Zählerblock.</summary>
         public static byte[] Encrypt(byte[] key, byte[] iv, byte[] data)
         {
-            byte[] counter = (byte[])iv.Clone();
-            byte[] result = new byte[data.Length];
             using (Aes aes = Aes.Create())
             {
                 aes.Key = key;
-                for (int offset = 0; offset < data.Length; offset += 16)
-                {
-                    byte[] keyStream = aes.EncryptEcb(counter, PaddingMode.None);
-                    for (int i = 0; i < 16 && offset + i < data.Length; i++)
-                        result[offset + i] = (byte)(data[offset + i] ^ keyStream[i]);
-                    for (int i = 15; i >= 0 && ++counter[i] == 0; i--) { }
-                }
+                byte[] keyStream = aes.EncryptEcb(iv, PaddingMode.None);
+                byte[] result = new byte[data.Length];
+                for (int i = 0; i < data.Length; i++)
+                    result[i] = (byte)(data[i] ^ keyStream[i]);
+                return result;
             }
-            return result;
         }
     }
 }
