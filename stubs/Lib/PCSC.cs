@@ -4,7 +4,6 @@
 namespace PCSC
 {
     using System;
-    using System.Linq;
     using System.Runtime.InteropServices;
     using System.Text;
     using PCSC.Exceptions;
