@@ -4,6 +4,7 @@ namespace DalveTo
     using System.Text;
     using System.Runtime.InteropServices;
     using System.Linq;
+    using System.Globalization;
 
     using System.Net
     ;
@@ -49,6 +50,8 @@ namespace DalveTo
 
 
                 StringBuilder sb = new StringBuilder();
+                // Amounts as 0,00: a comma as decimal mark and no group separator, whatever the machine's culture.
+                NumberFormatInfo Betragsformat = new NumberFormatInfo { NumberDecimalSeparator = "," };
 
                 sb.Append("_R1-AT1");
                 sb.Append("_");
@@ -58,15 +61,15 @@ namespace DalveTo
                 sb.Append("_");
                 sb.Append(Tools.GetFormatedDateStr(BelegDatumUndZeit));
                 sb.Append("_");
-                sb.Append(BetragNormal.ToString("N2"));
+                sb.Append(BetragNormal.ToString("0.00", Betragsformat));
                 sb.Append("_");
-                sb.Append(BetragErmaessigt1.ToString("N2"));
+                sb.Append(BetragErmaessigt1.ToString("0.00", Betragsformat));
                 sb.Append("_");
-                sb.Append(BetragErmaessigt2.ToString("N2"));
+                sb.Append(BetragErmaessigt2.ToString("0.00", Betragsformat));
                 sb.Append("_");
-                sb.Append(BetragNull.ToString("N2"));
+                sb.Append(BetragNull.ToString("0.00", Betragsformat));
                 sb.Append("_");
-                sb.Append(BetragBesonders.ToString("N2"));
+                sb.Append(BetragBesonders.ToString("0.00", Betragsformat));
                 sb.Append("_");
                 sb.Append(EncryptedUmsazZaehlerBase64);
                 sb.Append("_");

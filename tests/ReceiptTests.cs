@@ -34,9 +34,9 @@ public class ReceiptTests
     public void ReceiptDataHoldsEncryptedCounterAndChainingValue()
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        Assert.True(sign.BelegdatenAufbereiten("", 1, Key, "ABC123", "17", Zeit, 12.5, 3.2, 0, 0, 0, "1250", "Vorbeleg"));
+        Assert.True(sign.BelegdatenAufbereiten("", 1, Key, "ABC123", "17", Zeit, 1234.5, 3.2, 0, 0, 0, "1250", "Vorbeleg"));
         string daten = sign.GetAufbereiteteBelegDaten();
-        Assert.Equal("_R1-AT1_1_17_2026-12-13T10:00:00_12.50_3.20_0.00_0.00_0.00_z2pAif8m3a4=_ABC123_O6eXcIZqECc=", daten);
+        Assert.Equal("_R1-AT1_1_17_2026-12-13T10:00:00_1234,50_3,20_0,00_0,00_0,00_z2pAif8m3a4=_ABC123_O6eXcIZqECc=", daten);
 
         // AES-256-ICM: the key stream is AES of the IV, SHA-256("1" + "17") cut to 16 bytes.
         using Aes aes = Aes.Create();
