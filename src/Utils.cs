@@ -10,6 +10,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Linq;
 using System.Net.Sockets;
+using System.IO;
 
 
 namespace DalveTo
@@ -111,10 +112,14 @@ namespace DalveTo
 
           // Assume that the server sends a response.
           byte[] recvData = new Byte[2048];
-          // A single read of at most 2048 bytes is treated as the whole reply.
-          stream.Read(recvData, 0, 2048);
-
-          SCRksvSocketData socketRetData = SocketDataSerialisation.StringToObject(Encoding.UTF8.GetString(recvData));
+          MemoryStream received = new MemoryStream();
+          SCRksvSocketData socketRetData = null;
+          // The reply may come in several reads: read until it is whole or the server closes.
+          for (int count; socketRetData == null && (count = stream.Read(recvData, 0, 2048)) > 0; )
+          {
+            received.Write(recvData, 0, count);
+            socketRetData = SocketDataSerialisation.StringToObject(Encoding.UTF8.GetString(received.ToArray()));
+          }
           if ((socketRetData != null) && (socketRetData.Out_SEE_SNR_Liste != null))
           {
             StringBuilder list = new StringBuilder();
@@ -211,9 +216,14 @@ namespace DalveTo
 
           // Assume that the server sends a response.
           byte[] recvData = new Byte[2048];
-          stream.Read(recvData, 0, 2048);
-
-          SCRksvSocketData socketRetData = SocketDataSerialisation.StringToObject(Encoding.UTF8.GetString(recvData));
+          MemoryStream received = new MemoryStream();
+          SCRksvSocketData socketRetData = null;
+          // The reply may come in several reads: read until it is whole or the server closes.
+          for (int count; socketRetData == null && (count = stream.Read(recvData, 0, 2048)) > 0; )
+          {
+            received.Write(recvData, 0, count);
+            socketRetData = SocketDataSerialisation.StringToObject(Encoding.UTF8.GetString(received.ToArray()));
+          }
           if (socketRetData != null)
           {
             bRC = socketRetData.Out_ServerRunOK;

@@ -2,9 +2,13 @@
 // the remote signing server on 127.0.0.1:35990 and the shop's article API on 127.0.0.1:35991.
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using DalveTo;
 using Xunit;
 
@@ -81,6 +85,38 @@ public class StandInTests
 
         Assert.True(sign.SignierenRemote(Host, "35999", Card(1).SerialNumber));
         Assert.True(SignedBy(sign.GetJWSSignaturKompaktDaten(), Card(0)));
+    }
+
+    // Answers one request with the reply in two parts, as TCP may deliver it, and returns the port.
+    private static string ServeInTwoParts(SCRksvSocketData reply)
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Task.Run(() =>
+        {
+            using TcpClient client = listener.AcceptTcpClient();
+            NetworkStream stream = client.GetStream();
+            stream.Read(new byte[8192]);
+            byte[] data = Encoding.UTF8.GetBytes(SocketDataSerialisation.ObjectToString(reply));
+            stream.Write(data, 0, data.Length / 2);
+            Thread.Sleep(300);
+            stream.Write(data, data.Length / 2, data.Length - data.Length / 2);
+            listener.Stop();
+        });
+        return ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+    }
+
+    [Fact]
+    public void RemoteReplyInTwoParts()
+    {
+        string port = ServeInTwoParts(new SCRksvSocketData { Out_SEE_SNR_Liste = new() { "A1", "B2" } });
+        Assert.True(utils.GetAllSEEZertifikatSeriennummern(Host, port, out string serials));
+        Assert.Equal("A1|B2", serials);
+
+        PrepareReceipt();
+        port = ServeInTwoParts(new SCRksvSocketData { Out_JWSSignaturKompakt = "a.b.c", Out_MaschinenLesbarerCode = "_R1-AT1_c" });
+        Assert.True(sign.SignierenRemote(Host, port, "A1"));
+        Assert.Equal("a.b.c", sign.GetJWSSignaturKompaktDaten());
     }
 
     [Fact]
