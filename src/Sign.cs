@@ -145,7 +145,7 @@ namespace DalveTo
             }
             catch
             {
-                return Utils_Intern.Signieren(null, m_AufbereiteteBelegDaten,out m_JWSSignaturKompakt, out m_MaschinenLesbarerCode, out m_LastError);
+                return Utils_Intern.Signieren(hexSEEZertSNrUse, m_AufbereiteteBelegDaten,out m_JWSSignaturKompakt, out m_MaschinenLesbarerCode, out m_LastError);
             }
         }
 

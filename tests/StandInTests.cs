@@ -84,7 +84,7 @@ public class StandInTests
         Assert.True(SignedBy(sign.GetJWSSignaturKompaktDaten(), Card(1)));
 
         Assert.True(sign.SignierenRemote(Host, "35999", Card(1).SerialNumber));
-        Assert.True(SignedBy(sign.GetJWSSignaturKompaktDaten(), Card(0)));
+        Assert.True(SignedBy(sign.GetJWSSignaturKompaktDaten(), Card(1)));
     }
 
     // Answers one request with the reply in two parts, as TCP may deliver it, and returns the port.
