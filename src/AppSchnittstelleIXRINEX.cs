@@ -169,10 +169,10 @@ namespace DalveTo
 
                 return client;
             }
-            catch
+            catch(Exception Ex)
             {
                 LastHttpStatusCode = HttpStatusCode.InternalServerError;
-                LastCallResult = "";
+                LastCallResult = Ex.Message;
             }
             
             return null;
@@ -201,6 +201,8 @@ namespace DalveTo
             try
             {
                 HttpClient client = GetClient(Uri);
+                if (client == null)
+                    return;
 
                 HttpRequestMessage message = new HttpRequestMessage(method, client.BaseAddress);
                 message.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
