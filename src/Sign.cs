@@ -5,7 +5,6 @@ namespace DalveTo
     using System.Runtime.InteropServices;
     using System.Linq;
     using System.Globalization;
-    using System.IO;
 
     using System.Net
     ;
@@ -117,15 +116,7 @@ namespace DalveTo
                     ns.Write(buffer, 0, buffer.Count());
                     ns.Flush();
 
-                    byte[] buffer17 = new byte[2048];
-                    MemoryStream received = new MemoryStream();
-                    SCRksvSocketData answer = null;
-                    // The reply may come in several reads: read until it is whole or the server closes.
-                    for (int count; answer == null && (count = ns.Read(buffer17, 0, 2048)) > 0; )
-                    {
-                        received.Write(buffer17, 0, count);
-                        answer = SocketDataSerialisation.StringToObject(Encoding.UTF8.GetString(received.ToArray()));
-                    }
+                    SCRksvSocketData answer = SocketDataSerialisation.StreamToObject(ns);
                     if (answer != null)
                     {
                         if (!string.IsNullOrEmpty(answer.LastError))

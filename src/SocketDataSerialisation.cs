@@ -32,5 +32,19 @@ namespace DalveTo
             catch { }
             return null;
         }
+
+        // The reply may come in several reads: read until it is whole or the stream ends.
+        public static SCRksvSocketData StreamToObject(Stream stream)
+        {
+            byte[] buffer = new byte[2048];
+            MemoryStream received = new MemoryStream();
+            SCRksvSocketData data = null;
+            for (int count; data == null && (count = stream.Read(buffer, 0, buffer.Length)) > 0; )
+            {
+                received.Write(buffer, 0, count);
+                data = StringToObject(Encoding.UTF8.GetString(received.ToArray()));
+            }
+            return data;
+        }
     }
 }

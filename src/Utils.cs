@@ -10,7 +10,6 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Linq;
 using System.Net.Sockets;
-using System.IO;
 
 
 namespace DalveTo
@@ -111,15 +110,7 @@ namespace DalveTo
           stream.Flush();
 
           // Assume that the server sends a response.
-          byte[] recvData = new Byte[2048];
-          MemoryStream received = new MemoryStream();
-          SCRksvSocketData socketRetData = null;
-          // The reply may come in several reads: read until it is whole or the server closes.
-          for (int count; socketRetData == null && (count = stream.Read(recvData, 0, 2048)) > 0; )
-          {
-            received.Write(recvData, 0, count);
-            socketRetData = SocketDataSerialisation.StringToObject(Encoding.UTF8.GetString(received.ToArray()));
-          }
+          SCRksvSocketData socketRetData = SocketDataSerialisation.StreamToObject(stream);
           if ((socketRetData != null) && (socketRetData.Out_SEE_SNR_Liste != null))
           {
             StringBuilder list = new StringBuilder();
@@ -215,15 +206,7 @@ namespace DalveTo
           stream.Flush();
 
           // Assume that the server sends a response.
-          byte[] recvData = new Byte[2048];
-          MemoryStream received = new MemoryStream();
-          SCRksvSocketData socketRetData = null;
-          // The reply may come in several reads: read until it is whole or the server closes.
-          for (int count; socketRetData == null && (count = stream.Read(recvData, 0, 2048)) > 0; )
-          {
-            received.Write(recvData, 0, count);
-            socketRetData = SocketDataSerialisation.StringToObject(Encoding.UTF8.GetString(received.ToArray()));
-          }
+          SCRksvSocketData socketRetData = SocketDataSerialisation.StreamToObject(stream);
           if (socketRetData != null)
           {
             bRC = socketRetData.Out_ServerRunOK;

@@ -1,10 +1,9 @@
 // Stand-in for the remote signing server that a cash register reaches over TCP. Built on the project's
-// own SocketDataSerialisation and Utils_Intern: per connection it reads one SCRksvSocketData as XML up to
-// its closing tag, does the asked function with this machine's cards, and writes the answer in one write.
+// own SocketDataSerialisation and Utils_Intern: per connection it reads one SCRksvSocketData as XML until it
+// is whole, does the asked function with this machine's cards, and writes the answer in one write.
 namespace StandIns
 {
     using System;
-    using System.IO;
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
@@ -37,18 +36,7 @@ namespace StandIns
 
         private static SCRksvSocketData ReadRequest(NetworkStream stream)
         {
-            MemoryStream received = new MemoryStream();
-            byte[] buffer = new byte[2048];
-            string text = "";
-            while (!text.Contains("</SCRksvSocketData>"))
-            {
-                int n = stream.Read(buffer, 0, buffer.Length);
-                if (n == 0)
-                    throw new Exception("Verbindung vor Ende der Anfrage geschlossen.");
-                received.Write(buffer, 0, n);
-                text = Encoding.UTF8.GetString(received.ToArray());
-            }
-            return SocketDataSerialisation.StringToObject(text);
+            return SocketDataSerialisation.StreamToObject(stream) ?? throw new Exception("Verbindung vor Ende der Anfrage geschlossen.");
         }
 
         private static SCRksvSocketData Answer(SCRksvSocketData request)
