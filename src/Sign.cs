@@ -39,14 +39,14 @@ namespace DalveTo
                     throw new Exception("Belegdaten-Aufbereiten: Die Seriennummer der SEE muss bereitgestellt werden.");
 
                 Int64 UmsatzZaehler = System.Convert.ToInt64(strUmsatzZaehler);
-                string EncryptedUmsazZaehlerBase64 = "";
+                string EncryptedUmsatzZaehlerBase64 = "";
 
                 if ((Buchungsart != null) && (Buchungsart.Length > 0))
                 {
-                    EncryptedUmsazZaehlerBase64 = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(Buchungsart));
+                    EncryptedUmsatzZaehlerBase64 = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(Buchungsart));
                 }
                 else
-                    EncryptedUmsazZaehlerBase64 = Tools.EncryptUmsatzZaehlerBase64(UmsatzZaehler, KassenID, BelegNummer, base64AESKey);
+                    EncryptedUmsatzZaehlerBase64 = Tools.EncryptUmsatzZaehlerBase64(UmsatzZaehler, KassenID, BelegNummer, base64AESKey);
 
 
                 StringBuilder sb = new StringBuilder();
@@ -71,7 +71,7 @@ namespace DalveTo
                 sb.Append("_");
                 sb.Append(BetragBesonders.ToString("0.00", Betragsformat));
                 sb.Append("_");
-                sb.Append(EncryptedUmsazZaehlerBase64);
+                sb.Append(EncryptedUmsatzZaehlerBase64);
                 sb.Append("_");
                 sb.Append(HexZertifikatSeriennummer);
                 sb.Append("_");

@@ -241,9 +241,9 @@ namespace DalveTo
             {
               try
               {
-                using (var rfidReader = new IsoReader(ctx, readerName, SCardShareMode.Shared, SCardProtocol.Any, false))
+                using (var isoReader = new IsoReader(ctx, readerName, SCardShareMode.Shared, SCardProtocol.Any, false))
                 {
-                  var cashRegisterReader = CashRegisterSmartCardFactory.createInstance(rfidReader);
+                  var cashRegisterReader = CashRegisterSmartCardFactory.createInstance(isoReader);
                   string snr = cashRegisterReader.readCertificateSerialHex();
                   // Serials that are empty after trimming are not listed.
                   snr = snr.Trim();
@@ -285,12 +285,12 @@ namespace DalveTo
       try
       {
         string sBase64UrlCodierterHeader = Tools.ToBase64URL("{\"alg\":\"ES256\"}");
-        string sBase64UrlCodierteSignatur = Tools.ToBase64URL(AufbereiteteBelegDaten);
+        string sBase64UrlCodierteBelegDaten = Tools.ToBase64URL(AufbereiteteBelegDaten);
 
         // -------------------------------------------------------
         // BASE64URL(UTF8(Protected header)) || '.' ||
         // BASE64URL(AufbereiteteBelegDaten)
-        string SignaturEingabe = string.Format("{0}.{1}", sBase64UrlCodierterHeader, sBase64UrlCodierteSignatur);
+        string SignaturEingabe = string.Format("{0}.{1}", sBase64UrlCodierterHeader, sBase64UrlCodierteBelegDaten);
         // -------------------------------------------------------
 
         byte[] SignaturEingabeBytes = Encoding.UTF8.GetBytes(SignaturEingabe);
@@ -328,9 +328,9 @@ namespace DalveTo
               {
                 try
                 {
-                  using (var rfidReader = new IsoReader(ctx, readerName, SCardShareMode.Shared, SCardProtocol.Any, false))
+                  using (var isoReader = new IsoReader(ctx, readerName, SCardShareMode.Shared, SCardProtocol.Any, false))
                   {
-                    var cashRegisterReader = CashRegisterSmartCardFactory.createInstance(rfidReader);
+                    var cashRegisterReader = CashRegisterSmartCardFactory.createInstance(isoReader);
                     if (hexSEEZertSNrUse == cashRegisterReader.readCertificateSerialHex().ToLower())
                     {
                       sReaderNameUse = readerName;
@@ -348,9 +348,9 @@ namespace DalveTo
 
             // If no reader's serial matched, the name stays empty. Any exception from here on ends
             // in the catch below.
-            using (var rfidReader = new IsoReader(ctx, sReaderNameUse, SCardShareMode.Shared, SCardProtocol.Any, false))
+            using (var isoReader = new IsoReader(ctx, sReaderNameUse, SCardShareMode.Shared, SCardProtocol.Any, false))
             {
-              var cashRegisterReader = CashRegisterSmartCardFactory.createInstance(rfidReader);
+              var cashRegisterReader = CashRegisterSmartCardFactory.createInstance(isoReader);
               Signatur = cashRegisterReader.sign("123456", hash);
             }
             ctx.Release();
