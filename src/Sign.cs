@@ -6,8 +6,7 @@ namespace DalveTo
     using System.Linq;
     using System.Globalization;
 
-    using System.Net
-    ;
+    using System.Net;
     using System.Net.Sockets;
 
     [ClassInterface(ClassInterfaceType.None)]
