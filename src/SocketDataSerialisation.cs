@@ -26,7 +26,7 @@ namespace DalveTo
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(SCRksvSocketData));
-                MemoryStream m = (MemoryStream)Tools.StringToStream(utf8Str);
+                Stream m = Tools.StringToStream(utf8Str);
                 return (SCRksvSocketData)serializer.Deserialize(m);
             }
             catch { }

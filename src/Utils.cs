@@ -29,8 +29,7 @@ namespace DalveTo
     {
       try
       {
-        byte[] AESSchluessel = RKAesIcm.GenerateKey();
-        return Convert.ToBase64String(AESSchluessel);
+        return Convert.ToBase64String(RKAesIcm.GenerateKey());
       }
       catch
       {
@@ -153,10 +152,7 @@ namespace DalveTo
           // The third JWS part is the signature. It is turned back into standard Base64 so the
           // result takes the same form as MaschinenLesbarerCode from Signieren: payload text, "_",
           // Base64 signature.
-          string myPayload = jwsDaten[2];
-          myPayload = Tools.Base64URLToBase64(myPayload);
-
-          return Tools.FromBase64URL(jwsDaten[1]) + "_" + myPayload;
+          return Tools.FromBase64URL(jwsDaten[1]) + "_" + Tools.Base64URLToBase64(jwsDaten[2]);
         }
       }
       catch { }
