@@ -58,7 +58,7 @@ namespace DalveTo
                 return reader.ReadToEnd();
         }
 
-        /// <summary>Die Antwort eines Servers endet im 2048 Byte Puffer mit NUL Zeichen; diese werden entfernt.</summary>
+        /// <summary>NUL Zeichen am Ende, etwa aus einem festen Empfangspuffer, werden entfernt.</summary>
         public static Stream StringToStream(string text)
         {
             return new MemoryStream(Encoding.UTF8.GetBytes(text.TrimEnd('\0')));
